@@ -1,0 +1,67 @@
+using UnityEngine;
+using System.Collections;
+using UnityEngine.UI;
+
+public class SectionImageSetter : MonoBehaviour
+{
+    public Sprite[] targets;
+
+    public Image TargetTarget;
+    public Text WinLabel;
+    void Start()
+    {
+     
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+    }
+
+    IEnumerator ResetSprite()
+    {
+        yield return null; 
+    
+		string sLevel = string.Empty;
+        int iLevel = 0;
+
+        int.TryParse(sLevel, out iLevel);
+        
+        // Zero or a negative level, including a failed parse, leaves the current sprite unchanged.
+        if (iLevel > 0)
+        {
+            // Bands are 1–20, 21–40, 41–61, 62–80 and above 80; level 61 uses targets[2], 62 uses
+            // targets[3]. targets needs five sprites.
+            if (iLevel <= 20)
+            {
+                TargetTarget.sprite = targets[0];
+            }
+            else if (iLevel <=40)
+            {
+                TargetTarget.sprite = targets[1];
+            }
+            else if (iLevel <= 61)
+            {
+                TargetTarget.sprite = targets[2];
+            }
+            else if (iLevel <= 80)
+            {
+                TargetTarget.sprite = targets[3];
+            }
+            else
+            {
+                TargetTarget.sprite = targets[4];
+            }
+
+        }
+    }
+
+    /// <summary>
+    /// Runs on every enable, so the picture is rechosen each time the panel is shown.
+    /// </summary>
+    void OnEnable()
+    {
+        StartCoroutine(ResetSprite());
+    }
+}
