@@ -1,4 +1,9 @@
 using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Hosting;
 using UnityEngine;
 using Xunit;
 
@@ -6,10 +11,21 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
+/// The rewards server stand-in runs in-process for all tests, on a free loopback port that HttpClient
+/// takes as its proxy; each test's player is its own.
 /// Each test starts on an empty scene, with empty PlayerPrefs and the scripts' statics as at launch.
 /// </summary>
 public abstract class SceneTest
 {
+    static SceneTest()
+    {
+        WebApplication server = RewardsServer.Create(new[] { "--urls", "http://127.0.0.1:0",
+            "lookup:female", "profile:male", "gifts:female", "prestige:male", "subscriber:female", "pets:male",
+            "round:female" });
+        server.Start();
+        HttpClient.DefaultProxy = new WebProxy(server.Urls.First());
+    }
+
     protected SceneTest()
     {
         UnityStandIn.Clear();
@@ -34,5 +50,19 @@ public abstract class SceneTest
         SurrealDORRANOLogin login = new GameObject("Login").AddComponent<SurrealDORRANOLogin>();
         UnityStandIn.PlayFrames(30);
         return login;
+    }
+
+    /// <summary>Plays frames until the condition holds, for 10 s at most.</summary>
+    protected static void PlayUntil(Func<bool> condition)
+    {
+        for (int frame = 0; frame < 600 && !condition(); frame++)
+            UnityStandIn.PlayFrames(1);
+    }
+
+    /// <summary>What the server got for the account, e.g. "awardTrophy mm-floor1".</summary>
+    protected static string[] Got(string account)
+    {
+        lock (RewardsServer.Players)
+            return RewardsServer.Players[account].Got.ToArray();
     }
 }
