@@ -476,7 +476,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                         if (PlayerPrefs.HasKey("ACHIEVEMENT_ID_FLOOR_1") == false)
                         {
                             PlayerPrefs.SetString("ACHIEVEMENT_ID_FLOOR_1", "granted");
-                            Social.Active.ReportProgress("ACHIEVEMENT_ID_FLOOR_1", 100.0f, DorranoGoogleAchievementsReportingCallback);
+                            Social.Active.ReportProgress(GPGSIds.achievement_floor_1, 100.0f, DorranoGoogleAchievementsReportingCallback);
                         }
 
                         if (DORRANOPlayer)
@@ -523,7 +523,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                         if (PlayerPrefs.HasKey("ACHIEVEMENT_ID_FLOOR_2") == false)
                         {
                             PlayerPrefs.SetString("ACHIEVEMENT_ID_FLOOR_2", "granted");
-                            Social.Active.ReportProgress("ACHIEVEMENT_ID_FLOOR_2", 100.0f, DorranoGoogleAchievementsReportingCallback);
+                            Social.Active.ReportProgress(GPGSIds.achievement_floor_2, 100.0f, DorranoGoogleAchievementsReportingCallback);
                         }
 
                         if (DORRANOPlayer)
@@ -570,7 +570,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                         if (PlayerPrefs.HasKey("ACHIEVEMENT_ID_FLOOR_3") == false)
                         {
                             PlayerPrefs.SetString("ACHIEVEMENT_ID_FLOOR_3", "granted");
-                            Social.Active.ReportProgress("ACHIEVEMENT_ID_FLOOR_3", 100.0f, DorranoGoogleAchievementsReportingCallback);
+                            Social.Active.ReportProgress(GPGSIds.achievement_floor_3, 100.0f, DorranoGoogleAchievementsReportingCallback);
                         }
 
                         if (DORRANOPlayer)
@@ -617,7 +617,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                         if (PlayerPrefs.HasKey("ACHIEVEMENT_ID_FLOOR_4") == false)
                         {
                             PlayerPrefs.SetString("ACHIEVEMENT_ID_FLOOR_4", "granted");
-                            Social.Active.ReportProgress("ACHIEVEMENT_ID_FLOOR_4", 100.0f, DorranoGoogleAchievementsReportingCallback);
+                            Social.Active.ReportProgress(GPGSIds.achievement_floor_4, 100.0f, DorranoGoogleAchievementsReportingCallback);
                         }
 
                         if (DORRANOPlayer)
@@ -664,7 +664,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                         if (PlayerPrefs.HasKey("ACHIEVEMENT_ID_FLOOR_5") == false)
                         {
                             PlayerPrefs.SetString("ACHIEVEMENT_ID_FLOOR_5", "granted");
-                            Social.Active.ReportProgress("ACHIEVEMENT_ID_FLOOR_5", 100.0f, DorranoGoogleAchievementsReportingCallback);
+                            Social.Active.ReportProgress(GPGSIds.achievement_floor_5, 100.0f, DorranoGoogleAchievementsReportingCallback);
                         }
 
                         if (DORRANOPlayer)
