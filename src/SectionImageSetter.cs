@@ -23,7 +23,7 @@ public class SectionImageSetter : MonoBehaviour
     {
         yield return null; 
     
-		string sLevel = string.Empty;
+		string sLevel = WinLabel.text;
         int iLevel = 0;
 
         int.TryParse(sLevel, out iLevel);
@@ -31,8 +31,7 @@ public class SectionImageSetter : MonoBehaviour
         // Zero or a negative level, including a failed parse, leaves the current sprite unchanged.
         if (iLevel > 0)
         {
-            // Bands are 1–20, 21–40, 41–61, 62–80 and above 80; level 61 uses targets[2], 62 uses
-            // targets[3]. targets needs five sprites.
+            // Bands are 1–20, 21–40, 41–60, 61–80 and above 80. targets needs five sprites.
             if (iLevel <= 20)
             {
                 TargetTarget.sprite = targets[0];
@@ -41,7 +40,7 @@ public class SectionImageSetter : MonoBehaviour
             {
                 TargetTarget.sprite = targets[1];
             }
-            else if (iLevel <= 61)
+            else if (iLevel <= 60)
             {
                 TargetTarget.sprite = targets[2];
             }
