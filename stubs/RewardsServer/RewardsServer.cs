@@ -120,7 +120,6 @@ public static class RewardsServer
             case "awardRandomPossession":
                 string group = fields["possessionGroup"];
                 int count = player.Got.Count(g => g == "awardRandomPossession " + group) + 1;
-                answer["possessionGroup"] = group;
                 answer["possessionCode"] = group + "-" + count;
                 answer["possessionDescription"] = "gift " + count + " of " + group;
                 break;
