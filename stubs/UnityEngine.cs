@@ -89,13 +89,24 @@ namespace UnityEngine
         internal bool Ready => ready();
 
         // Runs on to the next yield that waits, and keeps what it waits for; a yielded
-        // IEnumerator runs to its end first
+        // IEnumerator runs to its end first. As in Unity, an exception is logged and ends the coroutine.
         internal void Step()
         {
             while (routines.Count > 0)
             {
                 IEnumerator routine = routines.Peek();
-                if (!routine.MoveNext())
+                bool moved;
+                try
+                {
+                    moved = routine.MoveNext();
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e);
+                    routines.Clear();
+                    return;
+                }
+                if (!moved)
                 {
                     routines.Pop();
                     continue;
@@ -224,7 +235,18 @@ namespace UnityEngine
 
         public static string ToJson(object obj) => JsonSerializer.Serialize(obj, obj.GetType(), publicFields);
 
-        public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, publicFields);
+        // As Unity's, it throws ArgumentException for what isn't JSON
+        public static T FromJson<T>(string json)
+        {
+            try
+            {
+                return JsonSerializer.Deserialize<T>(json, publicFields);
+            }
+            catch (JsonException e)
+            {
+                throw new ArgumentException("JSON parse error: " + e.Message, e);
+            }
+        }
     }
 
     public static class Random
