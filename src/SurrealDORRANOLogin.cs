@@ -332,10 +332,17 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                 Debug.LogWarning("response was " + www.responseCode + " at " + System.DateTime.Now);
                 Debug.LogWarning(www.downloadHandler.text + " at " + System.DateTime.Now);
 
-                SurrealDORRANOLogin.DORRANOResponse theResponse =
-                    JsonUtility.FromJson<SurrealDORRANOLogin.DORRANOResponse>(www.downloadHandler.text);
+                SurrealDORRANOLogin.DORRANOResponse theResponse = null;
+                try
+                {
+                    theResponse = JsonUtility.FromJson<SurrealDORRANOLogin.DORRANOResponse>(www.downloadHandler.text);
+                }
+                catch (ArgumentException)
+                {
+                    Debug.LogWarning("response was not json at " + System.DateTime.Now);
+                }
 
-                if (theResponse.result.ToLower() != "success")
+                if (theResponse == null || theResponse.result == null || theResponse.result.ToLower() != "success")
                 {
                     Debug.LogWarning("cant update chat for " + ourDORRANOUserInfo.deviceID
                         + " at " + System.DateTime.Now);
@@ -1176,8 +1183,15 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                 Debug.LogWarning("response was " + www.responseCode + " at " + System.DateTime.Now);
                 Debug.LogWarning(www.downloadHandler.text + " at " + System.DateTime.Now);
 
-                SurrealDORRANOLogin.DORRANOResponse theResponse =
-                    JsonUtility.FromJson<SurrealDORRANOLogin.DORRANOResponse>(www.downloadHandler.text);
+                try
+                {
+                    SurrealDORRANOLogin.DORRANOResponse theResponse =
+                        JsonUtility.FromJson<SurrealDORRANOLogin.DORRANOResponse>(www.downloadHandler.text);
+                }
+                catch (ArgumentException)
+                {
+                    Debug.LogWarning("response was not json at " + System.DateTime.Now);
+                }
 
                 Debug.LogWarning("response was " + www.downloadHandler.text + " at " + System.DateTime.Now);
                 if (www.downloadHandler.text.ToLower().Contains("success"))
@@ -1324,8 +1338,15 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                 Debug.LogWarning("response was " + www.responseCode + " at " + System.DateTime.Now);
                 Debug.LogWarning(www.downloadHandler.text + " at " + System.DateTime.Now);
 
-                SurrealDORRANOLogin.DORRANOResponse theResponse =
-                    JsonUtility.FromJson<SurrealDORRANOLogin.DORRANOResponse>(www.downloadHandler.text);
+                try
+                {
+                    SurrealDORRANOLogin.DORRANOResponse theResponse =
+                        JsonUtility.FromJson<SurrealDORRANOLogin.DORRANOResponse>(www.downloadHandler.text);
+                }
+                catch (ArgumentException)
+                {
+                    Debug.LogWarning("response was not json at " + System.DateTime.Now);
+                }
             }
         }
 

@@ -83,6 +83,21 @@ public class RewardsTests : SceneTest
     }
 
     [Fact]
+    public void AnErrorPageForATrophyLetsTheNextTrophyThrough()
+    {
+        SurrealDORRANOLogin login = SignIn("trophies");
+        ErrorPage = "/rewards/awardTrophy";
+        login.StartCoroutine(SurrealDORRANOLogin.PostTrophies("mm-floor1", 0f));
+        PlayUntil(() => SurrealDORRANOLogin.InTrophyPosting);
+        PlayUntil(() => !SurrealDORRANOLogin.InTrophyPosting);
+
+        ErrorPage = null;
+        login.StartCoroutine(SurrealDORRANOLogin.PostTrophies("mm-floor2", 0f));
+        PlayUntil(() => Got("trophies").Contains("awardTrophy mm-floor2"));
+        Assert.Contains("awardTrophy mm-floor2", Got("trophies"));
+    }
+
+    [Fact]
     public void AfterPrestigeEachFloorReachedBringsARandomPossession()
     {
         SurrealDORRANOLogin login = SignIn("prestige");
@@ -169,5 +184,11 @@ public class RewardsTests : SceneTest
         Assert.False(SurrealDORRANOLogin.ResettingLevels);
         lock (RewardsServer.Players)
             Assert.Equal("4", RewardsServer.Players["round"].Profile["MallMatch"]);
+
+        // An error page in place of the answer ends the reset too
+        ErrorPage = "/rewards/mprAdvanceRound";
+        login.StartCoroutine(SurrealDORRANOLogin.AdvanceRound());
+        PlayUntil(() => !SurrealDORRANOLogin.ResettingLevels);
+        Assert.False(SurrealDORRANOLogin.ResettingLevels);
     }
 }

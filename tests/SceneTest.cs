@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Hosting;
 using UnityEngine;
 using Xunit;
@@ -21,13 +22,27 @@ public abstract class SceneTest
     {
         WebApplication server = RewardsServer.Create(new[] { "--urls", "http://127.0.0.1:0",
             "lookup:female", "profile:male", "gifts:female", "prestige:male", "subscriber:female", "pets:male",
-            "round:female" });
+            "round:female", "trophies:male" });
+        server.Use(async (context, next) =>
+        {
+            if (context.Request.Path == ErrorPage)
+            {
+                context.Response.StatusCode = 502;
+                await context.Response.WriteAsync("<html><body>Bad Gateway</body></html>");
+            }
+            else
+                await next();
+        });
         server.Start();
         HttpClient.DefaultProxy = new WebProxy(server.Urls.First());
     }
 
+    /// <summary>A request path that gets a gateway's HTML error page instead of the server's answer.</summary>
+    protected static string ErrorPage;
+
     protected SceneTest()
     {
+        ErrorPage = null;
         UnityStandIn.Clear();
         PlayerPrefs.DeleteAll();
         SurrealDORRANOLogin.DORRANOPlayer = true;
