@@ -68,7 +68,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
     //------------------------------------------------------------------------------
     // Class to send to rewards/mprAdvanceRound api
     //
-    public class DORRANOAdcanceRoundInfo
+    public class DORRANOAdvanceRoundInfo
     {
         public string gmt;
         public string deviceID;
@@ -197,14 +197,14 @@ public class SurrealDORRANOLogin : MonoBehaviour {
 
         SocialStyleLogon();
 
-        StartCoroutine(SubscriptionCheker());
+        StartCoroutine(SubscriptionChecker());
     }
 
     //--------------------------------------------------------------------------
     // Subscription checker will watch for subscriber status being set, and
     // when found will seed random as well and calculate the hidden level
     //
-    IEnumerator SubscriptionCheker()
+    IEnumerator SubscriptionChecker()
     {
         yield return 0;
 
@@ -367,8 +367,8 @@ public class SurrealDORRANOLogin : MonoBehaviour {
         {
             // Now try to find the user by google play auth name. This assumes
             // Google Play has the proper logged-in account for us
-            string sTestAvi = Social.Active.localUser.userName;
-            string sURL = "http://api.rewards-service.example/rewards/screenNameFromGPN/" + sTestAvi;
+            string sGooglePlayName = Social.Active.localUser.userName;
+            string sURL = "http://api.rewards-service.example/rewards/screenNameFromGPN/" + sGooglePlayName;
 
             Debug.LogWarning("url was " + sURL + " at " + System.DateTime.Now);
 
@@ -743,14 +743,14 @@ public class SurrealDORRANOLogin : MonoBehaviour {
 
         // Prestige is turned on when all levels are reached, or always in the
         // editor, or for the test accounts at any level
-        bool bCheckPrestigeForChesstest =
+        bool bCheckPrestigeForTesters =
             Application.platform == RuntimePlatform.WindowsEditor ? true :
             (
             (Social.Active.localUser.userName == "demo_tester" || Social.Active.localUser.userName == "demo_tester_b")
             &&
             MaxPlayableLevel >= 1
             );
-        if (MaxPlayableLevel >= 100 || bCheckPrestigeForChesstest)
+        if (MaxPlayableLevel >= 100 || bCheckPrestigeForTesters)
         {
             PrestigeSetter ourPrestigeSetter = FindObjectOfType<PrestigeSetter>();
             ourPrestigeSetter.TurnOnPrestige();
@@ -1149,8 +1149,8 @@ public class SurrealDORRANOLogin : MonoBehaviour {
 
         if (DORRANOPlayer)
         {
-            SurrealDORRANOLogin.DORRANOAdcanceRoundInfo ourDORRANOUserInfo =
-                new SurrealDORRANOLogin.DORRANOAdcanceRoundInfo();
+            SurrealDORRANOLogin.DORRANOAdvanceRoundInfo ourDORRANOUserInfo =
+                new SurrealDORRANOLogin.DORRANOAdvanceRoundInfo();
             ourDORRANOUserInfo.deviceID = Social.Active.localUser.userName;
             ourDORRANOUserInfo.gmt = System.DateTime.UtcNow.ToString();
 
@@ -1267,7 +1267,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
         Social.Active.LoadAchievements(ListMyAchievements);
     }
 
-    public void RevealAchiavementSuccess(bool bSuccess)
+    public void RevealAchievementSuccess(bool bSuccess)
     {
         Debug.LogWarning("achievement revealed with " + bSuccess + " at " +
             System.DateTime.Now);
@@ -1281,7 +1281,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                 achievement.percentCompleted + " at " + System.DateTime.Now);
             if (achievement.percentCompleted == 0.0)
             {
-                Social.Active.ReportProgress(achievement.id, 0.0f, RevealAchiavementSuccess);
+                Social.Active.ReportProgress(achievement.id, 0.0f, RevealAchievementSuccess);
             }
         }
     }
