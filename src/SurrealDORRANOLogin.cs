@@ -269,8 +269,7 @@ public class SurrealDORRANOLogin : MonoBehaviour {
         tdes.Mode = CipherMode.ECB;
         byte[] dtext = Encoding.UTF8.GetBytes(source);
         bb = dtext;
-        string bData = Convert.ToBase64String((tdes.CreateEncryptor().TransformFinalBlock(dtext, 0, dtext.Length)));
-        return bData;
+        return Convert.ToBase64String(tdes.CreateEncryptor().TransformFinalBlock(dtext, 0, dtext.Length));
 
     }
 
