@@ -490,23 +490,20 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                             Debug.LogWarning("Adjusted needed trophies for level " + MaxPlayableLevel +
                                 " 20 slot at " + System.DateTime.Now);
 
-                            if (true)
-                            {
-                                caller.StartCoroutine(PostTrophies("mm-floor1", 0f));
+                            caller.StartCoroutine(PostTrophies("mm-floor1", 0f));
 
-                                if (sAward != "rat" && sAward != "angelfish" && sAward != "guineapig")
-                                {
-                                    // Don't award the same thing more than once, guard for
-                                    // the 20 slot-based rewards which come im 3 per round
-                                    if (PlayerPrefs.HasKey(sAward) == false)
-                                        caller.StartCoroutine(AwardPossession(sAward, 1f, caller));
-                                }
-                                else
-                                {
-                                    // Don't award pet more than once per round
-                                    if (PlayerPrefs.HasKey(sAward) == false)
-                                        caller.StartCoroutine(AwardDORRANOPet(sAward, 1f, caller));
-                                }
+                            if (sAward != "rat" && sAward != "angelfish" && sAward != "guineapig")
+                            {
+                                // Don't award the same thing more than once, guard for
+                                // the 20 slot-based rewards which come im 3 per round
+                                if (PlayerPrefs.HasKey(sAward) == false)
+                                    caller.StartCoroutine(AwardPossession(sAward, 1f, caller));
+                            }
+                            else
+                            {
+                                // Don't award pet more than once per round
+                                if (PlayerPrefs.HasKey(sAward) == false)
+                                    caller.StartCoroutine(AwardDORRANOPet(sAward, 1f, caller));
                             }
                         }
                     }
@@ -537,23 +534,20 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                             Debug.LogWarning("Adjusted needed trophies for level " + MaxPlayableLevel +
                                 " 40 slot at " + System.DateTime.Now);
 
-                            if (true)
-                            {
-                                caller.StartCoroutine(PostTrophies("mm-floor2", 1f));
+                            caller.StartCoroutine(PostTrophies("mm-floor2", 1f));
 
-                                if (sAward != "rat" && sAward != "angelfish" && sAward != "guineapig")
-                                {
-                                    // Don't award the same thing more than once, guard for
-                                    // the 20 slot-based rewards which come im 3 per round
-                                    if (PlayerPrefs.HasKey(sAward) == false)
-                                        caller.StartCoroutine(AwardPossession(sAward, 1f, caller));
-                                }
-                                else
-                                {
-                                    // Don't award pet more than once per round
-                                    if (PlayerPrefs.HasKey(sAward) == false)
-                                        caller.StartCoroutine(AwardDORRANOPet(sAward, 1f, caller));
-                                }
+                            if (sAward != "rat" && sAward != "angelfish" && sAward != "guineapig")
+                            {
+                                // Don't award the same thing more than once, guard for
+                                // the 20 slot-based rewards which come im 3 per round
+                                if (PlayerPrefs.HasKey(sAward) == false)
+                                    caller.StartCoroutine(AwardPossession(sAward, 1f, caller));
+                            }
+                            else
+                            {
+                                // Don't award pet more than once per round
+                                if (PlayerPrefs.HasKey(sAward) == false)
+                                    caller.StartCoroutine(AwardDORRANOPet(sAward, 1f, caller));
                             }
                         }
                     }
@@ -584,23 +578,20 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                             Debug.LogWarning("Adjusted needed trophies for level " + MaxPlayableLevel +
                                 " 61 slot at " + System.DateTime.Now);
 
-                            if (true)
-                            {
-                                caller.StartCoroutine(PostTrophies("mm-floor3", 6f));
+                            caller.StartCoroutine(PostTrophies("mm-floor3", 6f));
 
-                                if (sAward != "rat" && sAward != "angelfish" && sAward != "guineapig")
-                                {
-                                    // Don't award the same thing more than once, guard for
-                                    // the 20 slot-based rewards which come im 3 per round
-                                    if (PlayerPrefs.HasKey(sAward) == false)
-                                        caller.StartCoroutine(AwardPossession(sAward, 1f, caller));
-                                }
-                                else
-                                {
-                                    // Don't award pet more than once per round
-                                    if (PlayerPrefs.HasKey(sAward) == false)
-                                        caller.StartCoroutine(AwardDORRANOPet(sAward, 1f, caller));
-                                }
+                            if (sAward != "rat" && sAward != "angelfish" && sAward != "guineapig")
+                            {
+                                // Don't award the same thing more than once, guard for
+                                // the 20 slot-based rewards which come im 3 per round
+                                if (PlayerPrefs.HasKey(sAward) == false)
+                                    caller.StartCoroutine(AwardPossession(sAward, 1f, caller));
+                            }
+                            else
+                            {
+                                // Don't award pet more than once per round
+                                if (PlayerPrefs.HasKey(sAward) == false)
+                                    caller.StartCoroutine(AwardDORRANOPet(sAward, 1f, caller));
                             }
                         }
                     }
@@ -631,23 +622,20 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                             Debug.LogWarning("Adjusted needed trophies for level " + MaxPlayableLevel +
                                 " 81 slot at " + System.DateTime.Now);
 
-                            if (true)
-                            {
-                                caller.StartCoroutine(PostTrophies("mm-floor4", 6f));
+                            caller.StartCoroutine(PostTrophies("mm-floor4", 6f));
 
-                                if (sAward != "rat" && sAward != "angelfish" && sAward != "guineapig")
-                                {
-                                    // Don't award the same thing more than once, guard for
-                                    // the 20 slot-based rewards which come im 3 per round
-                                    if (PlayerPrefs.HasKey(sAward) == false)
-                                        caller.StartCoroutine(AwardPossession(sAward, 1f, caller));
-                                }
-                                else
-                                {
-                                    // Don't award pet more than once per round
-                                    if (PlayerPrefs.HasKey(sAward) == false)
-                                        caller.StartCoroutine(AwardDORRANOPet(sAward, 1f, caller));
-                                }
+                            if (sAward != "rat" && sAward != "angelfish" && sAward != "guineapig")
+                            {
+                                // Don't award the same thing more than once, guard for
+                                // the 20 slot-based rewards which come im 3 per round
+                                if (PlayerPrefs.HasKey(sAward) == false)
+                                    caller.StartCoroutine(AwardPossession(sAward, 1f, caller));
+                            }
+                            else
+                            {
+                                // Don't award pet more than once per round
+                                if (PlayerPrefs.HasKey(sAward) == false)
+                                    caller.StartCoroutine(AwardDORRANOPet(sAward, 1f, caller));
                             }
                         }
                     }
@@ -678,23 +666,20 @@ public class SurrealDORRANOLogin : MonoBehaviour {
                             Debug.LogWarning("Adjusted needed trophies for level " + MaxPlayableLevel +
                                 " 100 slot at " + System.DateTime.Now);
 
-                            if (true)
-                            {
-                                caller.StartCoroutine(PostTrophies("mm-floor5", 10f));
+                            caller.StartCoroutine(PostTrophies("mm-floor5", 10f));
 
-                                if (sAward != "rat" && sAward != "angelfish" && sAward != "guineapig")
-                                {
-                                    // Don't award the same thing more than once, guard for
-                                    // the 20 slot-based rewards which come im 3 per round
-                                    if (PlayerPrefs.HasKey(sAward) == false)
-                                        caller.StartCoroutine(AwardPossession(sAward, 1f, caller));
-                                }
-                                else
-                                {
-                                    // Don't award pet more than once per round
-                                    if (PlayerPrefs.HasKey(sAward) == false)
-                                        caller.StartCoroutine(AwardDORRANOPet(sAward, 1f, caller));
-                                }
+                            if (sAward != "rat" && sAward != "angelfish" && sAward != "guineapig")
+                            {
+                                // Don't award the same thing more than once, guard for
+                                // the 20 slot-based rewards which come im 3 per round
+                                if (PlayerPrefs.HasKey(sAward) == false)
+                                    caller.StartCoroutine(AwardPossession(sAward, 1f, caller));
+                            }
+                            else
+                            {
+                                // Don't award pet more than once per round
+                                if (PlayerPrefs.HasKey(sAward) == false)
+                                    caller.StartCoroutine(AwardDORRANOPet(sAward, 1f, caller));
                             }
                         }
                     }
